@@ -1,0 +1,18 @@
+using System.Linq;
+using HPD = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
+
+namespace Evmeto.AtriumService.Commands {
+    public class GetNamespacesCommand : AtriumCommandBase {
+        public GetNamespacesCommand() {
+            IsCommand("get-namespaces", "");
+        }
+
+        protected override void DoRun(string[] remainingAruments) {
+            using (var atriumClient = CreateClient()) {
+                var namespaces = atriumClient.GetClassList().Select(x => x.NamespaceName).Distinct().OrderBy(x => x);
+                var result = SerializeObject(namespaces);
+                WriteLine(result);
+            }
+        }
+    }
+}

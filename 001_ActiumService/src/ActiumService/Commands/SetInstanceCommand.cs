@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Linq;
+using HPD = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
+using Interface = Evmeto.IntegrationLibrary.BMC.Atrium.Interface;
+using Evmeto.AtriumService.Extensions;
+using Evmeto.AtriumService.Domain;
+
+namespace Evmeto.AtriumService.Commands {
+    public class SetInstanceCommand : AtriumCommandBase {
+        public SetInstanceCommand() {
+            IsCommand("set-instance", "");
+            HasRequiredOption("n|namespace=", "The Atrium namespace", x => Namespace = x);
+            HasRequiredOption("c|class=", "The Atrium class", x => Class = x);
+            HasRequiredOption("d|dataset=", "The Atrium dataset id", x => Dataset = x);
+            HasRequiredOption("id=", "The id of the request to delete", x => InstanceId = x);
+            HasRequiredOption("values=", "The values for the new Atrium request", x => Values = DeserializeValues(x));
+        }
+
+        public IDictionary<string, object> Values { get; set; }
+        public string InstanceId { get; set; }
+
+        protected override void DoRun(string[] remainingAruments) {
+            using (var atriumClient = CreateClient()) {
+                var attributes = atriumClient.ListAttributes(Namespace, Class);
+                var builder = new AttributeValueBuilder(attributes);
+                var attributeValues = builder.GetAttributeValues(Values);
+
+                var request = new Interface.UpdateInstanceRequest {
+                    Namespace = Namespace,
+                    ClassId = Class,
+                    DatasetId = Dataset,
+                    InstanceId = InstanceId,
+                    AttributeValues = attributeValues.ToList()
+                };
+                atriumClient.UpdateInstance(request);
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace Evmeto.AtriumService.Helpers {
+
+    public static class DateTimeUtils {
+
+        public const string OrchestratorDateTimeFormat = "yyyy-MM-ddTHH:mm:ss";
+
+        public const string OrchestratorDateFormat = "yyyy-MM-dd";
+
+        public const int MinJulianDate = 2415019;
+
+        public static DateTime FromJulianDate(long value) {
+            return DateTime.SpecifyKind(DateTime.FromOADate(value - MinJulianDate), DateTimeKind.Utc);
+        }
+
+        public static DateTime FromUnixTime(long value) {
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Add(TimeSpan.FromSeconds(value));
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using Evmeto.BMC.Atrium.Domain;
+using Evmeto.BMC.Atrium.Exceptions;
+using Evmeto.IntegrationModule.Common;
+using Evmeto.IntegrationModule.Common.Extensions;
+using Evmeto.IntegrationModule.Discovery;
+
+namespace Evmeto.BMC.Atrium.Discovery
+{
+    public class NewInstanceFinalizer : ActivityFinalizer
+    {
+        public NewInstanceFinalizer(IAtriumService atriumService) 
+            : base(atriumService)
+        {
+        }
+
+        public override void FinalizeActivity(IFinalizeContext context)
+        {
+            context.Properties.TryGetValue(Names.Namespace, out string ns);
+            if (ns.IsNullOrEmpty())
+                throw ExceptionFactory.RequiredParameterException(Names.Namespace);
+
+            context.Properties.TryGetValue(Names.ClassName, out string cls);
+            if (cls.IsNullOrEmpty())
+                throw ExceptionFactory.RequiredParameterException(Names.ClassName);
+
+            var formatProvider = new PowerShellFormatProvider();
+
+            context.UseParameterSet("Default")
+                .SetParameter(Names.Connection).ToParameter(Names.Connection)
+                .SetParameter(Names.Namespace).ToConstantValue(ns)
+                .SetParameter("Class").ToConstantValue(cls)
+                .SetParameter("Dataset").ToParameter(Names.DatasetName)
+                .SetParameter("Values").ToHashTableExpression(formatProvider);
+        }
+    }
+}
