@@ -17,5 +17,14 @@ namespace Evmeto.AtriumService.Helpers {
         public static DateTime FromUnixTime(long value) {
             return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Add(TimeSpan.FromSeconds(value));
         }
+
+        public static long ToJulianDate(this DateTime value) {
+            return (long)value.Date.ToOADate() + MinJulianDate;
+        }
+
+        public static long ToUnixTime(this DateTime value) {
+            var utc = value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value;
+            return (long)Math.Floor((utc - FromUnixTime(0)).TotalSeconds);
+        }
     }
 }
