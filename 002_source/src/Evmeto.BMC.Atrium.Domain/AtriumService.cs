@@ -206,7 +206,7 @@ namespace Evmeto.BMC.Atrium.Domain
             process.Start();
             var result = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
-            if (process.ExitCode == -1) // error occurred
+            if (process.ExitCode != 0) // error occurred
             {
                 throw new InvalidOperationException(result);
             }

@@ -1,5 +1,6 @@
 using System;
 using Evmeto.IntegrationLibrary.BMC.Atrium.Interface;
+using Evmeto.IntegrationModule.Common;
 using Evmeto.IntegrationModule.Discovery;
 
 namespace Evmeto.BMC.Atrium.Extensions
