@@ -58,7 +58,7 @@ namespace Evmeto.BMC.Atrium.Discovery
             var classList = ListClasses(NamespaceName);
 
             context.AddDiscovery("Class ID")
-                .WithValues(ClassName)
+                .WithValue(ClassName)
                 .WithValues(classList);
 
             if (ClassName.IsNullOrEmpty())

@@ -79,14 +79,14 @@ namespace Evmeto.BMC.Atrium.Discovery
 
             string userName;
             data.TryGetValue("UserName", out userName);
-            if (server == null)
+            if (userName == null)
             {
                 throw ExceptionFactory.MissingDiscoveryParameter("UserName");
             }
 
             string password;
             data.TryGetValue("Password", out password);
-            if (server == null)
+            if (password == null)
             {
                 throw ExceptionFactory.MissingDiscoveryParameter("Password");
             }
