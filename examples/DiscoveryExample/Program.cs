@@ -36,50 +36,42 @@ var design = new DesignContext(args[0], properties);
 try
 {
     gateway.DesignActivity(design);
-}
-catch (Exception e)
-{
-    Console.Error.WriteLine(e.Message);
-    return 1;
-}
-Console.WriteLine($"Designed {args[0]}:");
-design.Items.ForEach(x => Console.WriteLine("  " + x));
-foreach (var discovery in design.Of("Discovery"))
-{
-    properties[discovery.Name] = discovery.Value;
-}
+    Console.WriteLine($"Designed {args[0]}:");
+    design.Items.ForEach(x => Console.WriteLine("  " + x));
+    foreach (var discovery in design.Of("Discovery"))
+    {
+        properties[discovery.Name] = discovery.Value;
+    }
 
-var finalize = new FinalizeContext(args[0], properties);
-finalize.ParameterValues["Connection"] = new OrderedDictionary { ["AtriumServer"] = args[1], ["UserName"] = args[2], ["Password"] = args[3] };
-var converter = new ValueConverter();
-foreach (var pair in given.Where(x => x[0] != "Search By"))
-{
-    var name = pair[0].Split(':');
-    var item = design.Items.FirstOrDefault(x => x.Name == name[0] && x.Kind != "Output");
-    var value = item?.DataType == null ? pair[1] : converter.Convert(pair[1], item.DataType);
-    if (item?.Kind == "Filter")
+    var finalize = new FinalizeContext(args[0], properties);
+    finalize.ParameterValues["Connection"] = new OrderedDictionary { ["AtriumServer"] = args[1], ["UserName"] = args[2], ["Password"] = args[3] };
+    var converter = new ValueConverter();
+    foreach (var pair in given.Where(x => x[0] != "Search By"))
     {
-        var op = name.Length > 1 ? Enum.Parse<FilterOperator>(name[1], true) : FilterOperator.Equality;
-        finalize.Filters.Add(new FilterDescriptor { Name = name[0], Operator = op, Value = value });
+        var name = pair[0].Split(':');
+        var item = design.Items.FirstOrDefault(x => x.Name == name[0] && x.Kind != "Output");
+        var value = item?.DataType == null ? pair[1] : converter.Convert(pair[1], item.DataType);
+        if (item?.Kind == "Filter")
+        {
+            var op = name.Length > 1 ? Enum.Parse<FilterOperator>(name[1], true) : FilterOperator.Equality;
+            finalize.Filters.Add(new FilterDescriptor { Name = name[0], Operator = op, Value = value });
+        }
+        else if (item?.Dynamic == true)
+        {
+            finalize.DynamicValues[name[0]] = value;
+        }
+        else
+        {
+            finalize.ParameterValues[name[0]] = value;
+        }
     }
-    else if (item?.Dynamic == true)
-    {
-        finalize.DynamicValues[name[0]] = value;
-    }
-    else
-    {
-        finalize.ParameterValues[name[0]] = value;
-    }
-}
-try
-{
     gateway.FinalizeActivity(finalize);
+    Console.WriteLine($"Parameter set: {finalize.ParameterSetName}");
+    Console.WriteLine(finalize.CommandLine);
+    return 0;
 }
 catch (Exception e)
 {
     Console.Error.WriteLine(e.Message);
     return 1;
 }
-Console.WriteLine($"Parameter set: {finalize.ParameterSetName}");
-Console.WriteLine(finalize.CommandLine);
-return 0;

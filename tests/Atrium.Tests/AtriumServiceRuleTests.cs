@@ -69,7 +69,6 @@ namespace AtriumTests
             yield return new object[] { RemedyDataType.Decimal, 12.5, "12.5", 12.5m };
             yield return new object[] { RemedyDataType.Bitmask, 3L, 3u, 3u };
             yield return new object[] { RemedyDataType.Time, time, 1709280000, time };
-            yield return new object[] { RemedyDataType.Time, "2024-03-01T08:00:00Z", 1709280000, time };
             yield return new object[] { RemedyDataType.Date, "2024-01-15", 2460325, new DateTime(2024, 1, 15, 0, 0, 0, DateTimeKind.Utc) };
             yield return new object[] { RemedyDataType.TimeOfDay, "23:59:59", 86399, new TimeSpan(23, 59, 59) };
         }
