@@ -102,7 +102,7 @@ namespace Evmeto.IntegrationLibrary.BMC.Atrium.Client
                 case ">": return x => Ordered(left(x), right(x), c => c > 0);
                 case ">=": return x => Ordered(left(x), right(x), c => c >= 0);
                 case "LIKE":
-                    return x => left(x) != null && right(x) != null && LikePattern(Text(right(x))).IsMatch(Text(left(x)));
+                    return x => Like(left(x), right(x));
                 default:
                     _position--;
                     throw Error();
@@ -146,10 +146,16 @@ namespace Evmeto.IntegrationLibrary.BMC.Atrium.Client
             return left != null && right != null && test(Compare(left, right));
         }
 
+        private static bool Like(object value, object pattern)
+        {
+            // Regex's own cache keeps one parsed pattern per qualification, not one per instance.
+            return value != null && pattern != null && Regex.IsMatch(Text(value), LikePattern(Text(pattern)), RegexOptions.Singleline);
+        }
+
         /// <summary>
         /// % for any run of characters, _ for one, [...] for one of a set ([^...] for one not in it).
         /// </summary>
-        private static Regex LikePattern(string pattern)
+        private static string LikePattern(string pattern)
         {
             var regex = new StringBuilder("^");
             for (var i = 0; i < pattern.Length; i++)
@@ -176,7 +182,7 @@ namespace Evmeto.IntegrationLibrary.BMC.Atrium.Client
                     regex.Append(Regex.Escape(c.ToString()));
                 }
             }
-            return new Regex(regex.Append('$').ToString(), RegexOptions.Singleline);
+            return regex.Append('$').ToString();
         }
 
         private static bool IsNumber(object value) => value is int || value is uint || value is long || value is double || value is decimal;
