@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -89,6 +90,25 @@ namespace AtriumTests
             var instance = sample.RunJson("get-instances", Core, Computers, Asset, "--query=" + query).Single();
             Assert.Equal(("new-01", "Down", 3, "BMC.ASSET"), ((string)instance["Name"], (string)instance["Status"], (int)instance["CPUCount"], (string)instance["DatasetId"]));
             Assert.Equal("Demo", (string)instance["WorkLog"]["$values"][0]["User"]);
+        }
+
+        [Fact]
+        public void DecimalValuesAreWrittenAndFilteredAlikeUnderACommaCulture()
+        {
+            using var sample = new Sample();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                sample.RunJson("new-instance", Core, Computers, Asset, "--values=" + Sample.Base64(new { Name = "new-02", Capacity = 12.5m }));
+                var filters = Sample.Base64(new[] { new { Name = "Capacity", Operator = 1, Value = 12.5m } });
+                var instance = sample.RunJson("get-instances", Core, Computers, Asset, "--filters=" + filters).Single();
+                Assert.Equal(("new-02", 12.5m), ((string)instance["Name"], (decimal)instance["Capacity"]));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

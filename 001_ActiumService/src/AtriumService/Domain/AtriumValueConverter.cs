@@ -91,7 +91,7 @@ namespace Evmeto.AtriumService.Domain {
         }
 
         public static RemedyValue ToDecimalValue(object value) {
-            return new RemedyValue(ValueConverter.Convert(value, typeof(decimal)).ToString(), RemedyDataType.Decimal);
+            return new RemedyValue(Convert.ToString(ValueConverter.Convert(value, typeof(decimal)), CultureInfo.InvariantCulture), RemedyDataType.Decimal);
         }
 
         public static RemedyValue ToEnumValue(AttributeLimit limit, object value) {
