@@ -2,7 +2,7 @@ using ManyConsole;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HPD = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
+using Client = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
 using Interface = Evmeto.IntegrationLibrary.BMC.Atrium.Interface;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -43,8 +43,8 @@ namespace Evmeto.AtriumService.Commands {
             System.Console.WriteLine(value);
         }
 
-        protected HPD.AtriumClient CreateClient() {
-            var result = new HPD.AtriumClient();
+        protected Client.AtriumClient CreateClient() {
+            var result = new Client.AtriumClient();
             result.Open(AtriumServer, UserName, Password, Authentication ?? string.Empty);
             return result;
         }
@@ -81,7 +81,7 @@ namespace Evmeto.AtriumService.Commands {
             return DeserializeBase64String<Dictionary<string, object>>(value);
         }
 
-        protected IList<Interface.AttributeInfo> GetAttributes(HPD.AtriumClient atriumClient, string namespaceName, string className) {
+        protected IList<Interface.AttributeInfo> GetAttributes(Client.AtriumClient atriumClient, string namespaceName, string className) {
             var classInfo = new Interface.ClassInfo(namespaceName, className);
             var attributes = atriumClient.GetAttributeList(classInfo);
             return attributes.ToList();

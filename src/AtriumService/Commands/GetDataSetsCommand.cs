@@ -1,5 +1,5 @@
 using System.Linq;
-using HPD = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
+using Client = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
 
 namespace Evmeto.AtriumService.Commands {
     public class GetDataSetsCommand : AtriumCommandBase {

@@ -1,4 +1,4 @@
-using HPD = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
+using Client = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
 using Interface = Evmeto.IntegrationLibrary.BMC.Atrium.Interface;
 using Evmeto.AtriumService.Extensions;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using HPD = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
+using Client = Evmeto.IntegrationLibrary.BMC.Atrium.Client;
 using Interface = Evmeto.IntegrationLibrary.BMC.Atrium.Interface;
 using Evmeto.AtriumService.Extensions;
 using Evmeto.AtriumService.Domain;
