@@ -21,8 +21,7 @@ namespace Evmeto.IntegrationLibrary.BMC.Atrium.Interface
         TextBlock,
         Currency,
         Date,
-        TimeOfDay,
-        Time_Of_Day = TimeOfDay
+        TimeOfDay
     }
 
     public enum EntryMode

@@ -44,7 +44,7 @@ namespace Evmeto.BMC.Atrium.Extensions
                 case RemedyDataType.Date:
                     return typeof(DateTime);
 
-                case RemedyDataType.Time_Of_Day:
+                case RemedyDataType.TimeOfDay:
                     return typeof(TimeSpan);
 
                 default:
@@ -77,7 +77,7 @@ namespace Evmeto.BMC.Atrium.Extensions
                 case RemedyDataType.Decimal:
                 case RemedyDataType.TextBlock:
                 case RemedyDataType.Date:
-                case RemedyDataType.Time_Of_Day:
+                case RemedyDataType.TimeOfDay:
                     return FilterOperator.AllFilterOperators;
 
                 default:
