@@ -87,6 +87,6 @@ namespace Evmeto.AtriumService.Commands {
             return attributes.ToList();
         }
 
-        protected abstract void DoRun(string[] remainingAruments);
+        protected abstract void DoRun(string[] remainingArguments);
     }
 }

@@ -10,7 +10,7 @@ namespace Evmeto.AtriumService.Commands {
             HasRequiredOption("c|class=", "The atrium class", x => Class = x);
         }
 
-        protected override void DoRun(string[] remainingAruments) {
+        protected override void DoRun(string[] remainingArguments) {
             using (var atriumClient = CreateClient()) {
                 var attributes = atriumClient.ListAttributes(Namespace, Class).Where(x => x.DataType.IsSupported());
                 var result = SerializeObject(attributes);

@@ -8,7 +8,7 @@ namespace Evmeto.AtriumService.Commands {
             HasRequiredOption("n|namespace=", "The atrium namespace", x => Namespace = x);
         }
 
-        protected override void DoRun(string[] remainingAruments) {
+        protected override void DoRun(string[] remainingArguments) {
             using (var atriumClient = CreateClient()) {
                 var classNames = atriumClient.GetClassList().Where(x => x.NamespaceName == Namespace).Select(x => x.ClassName).OrderBy(x => x);
                 var result = SerializeObject(classNames);

@@ -7,7 +7,7 @@ namespace Evmeto.AtriumService.Commands {
             IsCommand("get-datasets", "");
         }
 
-        protected override void DoRun(string[] remainingAruments) {
+        protected override void DoRun(string[] remainingArguments) {
             using (var atriumClient = CreateClient()) {
                 var datasets = atriumClient.GetDatasetList().Select(x => x.GetValue("CoreDatasetId").Value.ToString()).OrderBy(x => x);
                 var result = SerializeObject(datasets);

@@ -33,7 +33,7 @@ namespace Evmeto.AtriumService.Commands {
         public uint Limit { get; set; }
         public string Query { get; set; }
 
-        protected override void DoRun(string[] remainingAruments) {
+        protected override void DoRun(string[] remainingArguments) {
             using (var atriumClient = CreateClient()) {
                 var attributes = atriumClient.ListAttributes(Namespace, Class);
                 string sortBy = null;

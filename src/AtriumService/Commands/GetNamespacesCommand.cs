@@ -7,7 +7,7 @@ namespace Evmeto.AtriumService.Commands {
             IsCommand("get-namespaces", "");
         }
 
-        protected override void DoRun(string[] remainingAruments) {
+        protected override void DoRun(string[] remainingArguments) {
             using (var atriumClient = CreateClient()) {
                 var namespaces = atriumClient.GetClassList().Select(x => x.NamespaceName).Distinct().OrderBy(x => x);
                 var result = SerializeObject(namespaces);

@@ -14,7 +14,7 @@ namespace Evmeto.AtriumService.Commands {
 
         public string InstanceId { get; set; }
 
-        protected override void DoRun(string[] remainingAruments) {
+        protected override void DoRun(string[] remainingArguments) {
             using (var atriumClient = CreateClient()) {
                 var request = new Interface.DeleteInstanceRequest {
                     Namespace = Namespace,

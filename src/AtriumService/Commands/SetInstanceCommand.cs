@@ -19,7 +19,7 @@ namespace Evmeto.AtriumService.Commands {
         public IDictionary<string, object> Values { get; set; }
         public string InstanceId { get; set; }
 
-        protected override void DoRun(string[] remainingAruments) {
+        protected override void DoRun(string[] remainingArguments) {
             using (var atriumClient = CreateClient()) {
                 var attributes = atriumClient.ListAttributes(Namespace, Class);
                 var builder = new AttributeValueBuilder(attributes);

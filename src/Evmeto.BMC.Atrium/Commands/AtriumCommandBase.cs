@@ -35,7 +35,7 @@ namespace Evmeto.BMC.Atrium.Commands
 
             var licenseKey = converter.Convert<string>(Connection[Domain.Names.LicenseKey]);
             if (licenseKey.IsNullOrEmpty())
-                throw ExceptionFactory.MissingConnectionFieldExcpeption(Domain.Names.LicenseKey);
+                throw ExceptionFactory.MissingConnectionFieldException(Domain.Names.LicenseKey);
 
             var validator = new EntitlementValidator(licenseKey);
             validator.Validate(ModuleId);
@@ -47,15 +47,15 @@ namespace Evmeto.BMC.Atrium.Commands
 
             var atriumServer = converter.Convert<string>(Connection[Domain.Names.AtriumServer]);
             if (atriumServer.IsNullOrEmpty())
-                throw ExceptionFactory.MissingConnectionFieldExcpeption(Domain.Names.AtriumServer);
+                throw ExceptionFactory.MissingConnectionFieldException(Domain.Names.AtriumServer);
 
             var userName = converter.Convert<string>(Connection[Domain.Names.Username]);
             if (userName.IsNullOrEmpty())
-                throw ExceptionFactory.MissingConnectionFieldExcpeption(Domain.Names.Username);
+                throw ExceptionFactory.MissingConnectionFieldException(Domain.Names.Username);
 
             var password = converter.Convert<string>(Connection[Domain.Names.Password]);
             if (password.IsNullOrEmpty())
-                throw ExceptionFactory.MissingConnectionFieldExcpeption(Domain.Names.Password);
+                throw ExceptionFactory.MissingConnectionFieldException(Domain.Names.Password);
 
             var authentication= converter.Convert<string>(Connection[Names.Authentication]) ?? string.Empty;
 

@@ -31,7 +31,7 @@ namespace Evmeto.BMC.Atrium.Exceptions
             return new DiscoveryException($"You must provide a value for the parameter '{inputName}'");
         }
 
-        public static DiscoveryException MissingConnectionFieldExcpeption(string inputName)
+        public static DiscoveryException MissingConnectionFieldException(string inputName)
         {
             return new DiscoveryException($"You must provide a value for the connection field '{inputName}'");
         }
