@@ -63,8 +63,8 @@ namespace Evmeto.BMC.Atrium.Commands
 
         private IEnumerable<PSObject> ListInstancesByFilter()
         {
-            var converter = new FilterDescriptorParser();
-            var filters = converter.ParseFilters(Filters);
+            var parser = new FilterDescriptorParser();
+            var filters = parser.ParseFilters(Filters);
 
             var atriumService = GetAtriumService();
 

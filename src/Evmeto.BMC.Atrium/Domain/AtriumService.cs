@@ -154,10 +154,10 @@ namespace Evmeto.BMC.Atrium.Domain
 
         public IEnumerable<string> ListClassNames(string strNamespace)
         {
-            var argumentBuilder = "get-classnames" +
-                                  $" --namespace={QuoteArgument(strNamespace)}";
+            var arguments = "get-classnames" +
+                            $" --namespace={QuoteArgument(strNamespace)}";
 
-            var results = InvokeRunbookService<IList<string>>(argumentBuilder);
+            var results = InvokeRunbookService<IList<string>>(arguments);
             return results;
         }
 
