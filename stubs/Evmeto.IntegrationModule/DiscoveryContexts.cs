@@ -1,7 +1,6 @@
 // Plain stand-in of the host's part, the orchestrator's integration module, which can't be had: a design context
 // that records what a discovery plug-in designs, and a finalize context that renders the cmdlet call an activity runs.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -150,7 +149,7 @@ namespace Evmeto.IntegrationModule.Discovery
             return Render(formatProvider, filters.ToArray());
         }
 
-        public IParameterSetBuilder ToHashTableExpression(IFormatProvider formatProvider) => Render(formatProvider, (IDictionary)DynamicValues);
+        public IParameterSetBuilder ToHashTableExpression(IFormatProvider formatProvider) => Render(formatProvider, DynamicValues);
 
         private IParameterSetBuilder Render(IFormatProvider formatProvider, object value)
         {

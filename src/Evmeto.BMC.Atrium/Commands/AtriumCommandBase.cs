@@ -59,15 +59,13 @@ namespace Evmeto.BMC.Atrium.Commands
 
             var authentication= converter.Convert<string>(Connection[Names.Authentication]) ?? string.Empty;
 
-            var service = new AtriumService()
+            return new AtriumService()
             {
                 AtriumServer = atriumServer,
                 UserName = userName,
                 Password = password,
                 Authentication = authentication,
             };
-
-            return service;
         }
 
         protected IDictionary<string, object> CleanValues(Hashtable rawValues)

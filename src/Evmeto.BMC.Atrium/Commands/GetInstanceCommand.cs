@@ -57,8 +57,7 @@ namespace Evmeto.BMC.Atrium.Commands
         {
             var atriumService = GetAtriumService();
 
-            var result = atriumService.GetInstances(Namespace, Class, Dataset, OrderBy, Ascending, Offset, Limit, Query);
-            return result;
+            return atriumService.GetInstances(Namespace, Class, Dataset, OrderBy, Ascending, Offset, Limit, Query);
         }
 
         private IEnumerable<PSObject> ListInstancesByFilter()
@@ -68,8 +67,7 @@ namespace Evmeto.BMC.Atrium.Commands
 
             var atriumService = GetAtriumService();
 
-            var result = atriumService.GetInstances(Namespace, Class, Dataset, OrderBy, Ascending, Offset, Limit, filters);
-            return result;
+            return atriumService.GetInstances(Namespace, Class, Dataset, OrderBy, Ascending, Offset, Limit, filters);
         }
 
         private IEnumerable<PSObject> ListInstanceByInstanceId()

@@ -94,15 +94,13 @@ namespace Evmeto.BMC.Atrium.Discovery
             string authentication;
             data.TryGetValue("Authentication", out authentication);
 
-            var atriumService = new AtriumService
+            return new AtriumService
             {
                 AtriumServer = server,
                 UserName = userName,
                 Password = password,
                 Authentication = authentication
             };
-
-            return atriumService;
         }
     }
 }

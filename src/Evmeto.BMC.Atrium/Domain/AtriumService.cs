@@ -98,7 +98,7 @@ namespace Evmeto.BMC.Atrium.Domain
 
             var resultSet = InvokeRunbookService<IEnumerable<IDictionary<string, object>>>(argumentBuilder.ToString());
 
-            foreach (IDictionary<string, object> collection in resultSet)
+            foreach (var collection in resultSet)
             {
                 var result = new PSObject();
 
@@ -133,7 +133,7 @@ namespace Evmeto.BMC.Atrium.Domain
 
             var resultSet = InvokeRunbookService<IEnumerable<IDictionary<string, object>>>(argumentBuilder.ToString());
 
-            foreach (IDictionary<string, object> collection in resultSet)
+            foreach (var collection in resultSet)
             {
                 var result = new PSObject();
 
@@ -157,14 +157,12 @@ namespace Evmeto.BMC.Atrium.Domain
             var arguments = "get-classnames" +
                             $" --namespace={QuoteArgument(strNamespace)}";
 
-            var results = InvokeRunbookService<IList<string>>(arguments);
-            return results;
+            return InvokeRunbookService<IList<string>>(arguments);
         }
 
         public IEnumerable<string> ListDatasets()
         {
-            var results = InvokeRunbookService<IList<string>>("get-datasets");
-            return results;
+            return InvokeRunbookService<IList<string>>("get-datasets");
         }
 
         public IEnumerable<AttributeInfo> ListAttributes(string strNamespace, string strClass)
