@@ -148,7 +148,7 @@ namespace Evmeto.AtriumService.Domain {
 
         private static readonly TimeSpan TimeOfDayMax = new TimeSpan(0, 23, 59, 59);
 
-        private static readonly TimeSpan TimeOfDayMin = new TimeSpan(0, 0, 0, 0);
+        private static readonly TimeSpan TimeOfDayMin = TimeSpan.Zero;
 
         private static IValueConverter ValueConverter = new ValueConverter();
     }

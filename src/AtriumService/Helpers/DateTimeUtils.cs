@@ -15,7 +15,7 @@ namespace Evmeto.AtriumService.Helpers {
         }
 
         public static DateTime FromUnixTime(long value) {
-            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Add(TimeSpan.FromSeconds(value));
+            return DateTime.UnixEpoch.Add(TimeSpan.FromSeconds(value));
         }
 
         public static long ToJulianDate(this DateTime value) {
