@@ -187,7 +187,7 @@ namespace Evmeto.BMC.Atrium.Domain
 
         private string InvokeRunbookService(string arguments)
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {

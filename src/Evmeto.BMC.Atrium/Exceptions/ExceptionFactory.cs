@@ -23,7 +23,7 @@ namespace Evmeto.BMC.Atrium.Exceptions
 
         public static Exception DatasetNotFoundException(string name)
         {
-            return new AtriumException($"The dataset 'name' does not exist.");
+            return new AtriumException($"The dataset '{name}' does not exist.");
         }
 
         public static DiscoveryException MissingDiscoveryParameter(string inputName)
